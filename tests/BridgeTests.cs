@@ -80,6 +80,10 @@ namespace HNBridge
             bridge.CreateInstance();
             bridge.InvokeMethod("GetText");
             AssertResult("これはSample009Bクラスです。");
+
+            bridge.CreateClassObject("Sample", "Sample.Sample011", "1.0.0.0", "null");
+            bridge.InvokeMethod("GetPI");
+            AssertResult(Math.PI.ToString());
         }
 
         [Fact]
@@ -130,7 +134,13 @@ namespace HNBridge
         {
             Select("Sample.Sample006");
             bridge.CreateInstance();
-            bridge.GetAProperty("Month", 11);
+            bridge.SetAProperty("Month", "string://Xxx", 1);
+            Assert.Equal("hdn://SUCCESS", bridge.GetHDNStatus());
+            bridge.GetAProperty("Month", 1);
+            AssertResult("Xxx");
+            bridge.GetAProperty("Month", 2);
+            AssertResult("Feb.");
+            bridge.GetAProperty("Month", 12);
             AssertResult("Dec.");
         }
 
@@ -209,6 +219,9 @@ namespace HNBridge
             bridge.CreateInstance("string://77");
             bridge.GetField("message");
             bridge.CastTo("", "System.Int64", "", "", "");
+            Assert.Equal("hdn://SUCCESS", bridge.GetHDNStatus());
+            bridge.GetField("message");
+            bridge.CastTo("mscorlib", "System.Int64", "4.0.0.0", "b77a5c561934e089", typeof(object).Assembly.Location);
             Assert.Equal("hdn://SUCCESS", bridge.GetHDNStatus());
             bridge.ToInstance();
             bridge.UnloadAssembly();

@@ -111,7 +111,7 @@ namespace HNBridge
                     else
                     {
                         Assembly assembly = Assembly.LoadFrom(p5);
-                        type = assembly.GetType(string.Format("{0}, {1}, Version={2}, Culture=neutral, PublicKeyToken={3}", p2, p1, p3, p4));
+                        type = assembly.GetType(p2);
                     }
                 }
                 else
@@ -160,7 +160,7 @@ namespace HNBridge
                     }
                     else
                     {
-                        HNBStack.CurrentClsObj.Class = HNBStack.CurrentClsObj.Assembly.GetType(string.Format("{0}, {1}, Version={2}, Culture=neutral, PublicKeyToken={3}", p2, p1, p3, p4));
+                        HNBStack.CurrentClsObj.Class = HNBStack.CurrentClsObj.Assembly.GetType(p2);
                     }
                 }
                 else
@@ -268,7 +268,7 @@ namespace HNBridge
             return;
         }
         /// <summary>
-        /// Builds a new object array from the field's array. The parsed value is placed before the
+        /// Builds a new array of the same element type from the field's array. The parsed value is placed before the
         /// element at index p3 and every old element is kept, so the result is one element longer.
         /// With p3 = 1 and {a, b, c}, it becomes {a, new, b, c}. If p3 is at or past the end,
         /// nothing is inserted.
@@ -296,8 +296,10 @@ namespace HNBridge
                     }
                     lstprms.Add(op);
                 }
-                // The new array is always object[], whatever the field's element type was.
-                field.SetValue(HNBStack.CurrentClsObj.Instance, lstprms.ToArray());
+                // The new array keeps the old array's element type.
+                var newprms = Array.CreateInstance(oldprms.GetType().GetElementType(), lstprms.Count);
+                Array.Copy(lstprms.ToArray(), newprms, lstprms.Count);
+                field.SetValue(HNBStack.CurrentClsObj.Instance, newprms);
                 HNBStack.LastStatus = "hdn://SUCCESS";
                 return;
             }
@@ -596,7 +598,9 @@ namespace HNBridge
                     }
                     lstprms.Add(op);
                 }
-                prop.SetValue(HNBStack.CurrentClsObj.Instance, lstprms.ToArray());
+                var newprms = Array.CreateInstance(oldprms.GetType().GetElementType(), lstprms.Count);
+                Array.Copy(lstprms.ToArray(), newprms, lstprms.Count);
+                prop.SetValue(HNBStack.CurrentClsObj.Instance, newprms);
                 HNBStack.LastStatus = "hdn://SUCCESS";
                 return;
             }
