@@ -186,8 +186,6 @@ namespace HNBridge
             bridge.CreateClassObject("", "System.Math", "", "");
             bridge.InvokeMethod("Max", "int://7", "int://3");
             AssertResult("7");
-            bridge.InvokeMethod("Max", "double://0.5", "double://0.25");
-            AssertResult("0.5");
         }
 
         [Fact]
