@@ -84,6 +84,9 @@ namespace HNBridge
             bridge.CreateClassObject("Sample", "Sample.Sample011", "1.0.0.0", "null");
             bridge.InvokeMethod("GetPI");
             AssertResult(Math.PI.ToString());
+
+            bridge.CreateClassObject("", "Sample.Missing", "", "");
+            Assert.Equal("hdn://FAILED", bridge.GetHDNStatus());
         }
 
         [Fact]
@@ -95,12 +98,14 @@ namespace HNBridge
             AssertResult("double:1.5, int:42, float:2.25, string:hello");
 
             Select("Sample.SampleEx");
-            bridge.CreateInstance("string://plain");
+            bridge.CreateInstance("string://say \"hi\" C:\\x\n");
             bridge.TakeDown("ex");
             Select("Sample.Sample010");
             bridge.CreateInstance("class://ex");
             bridge.InvokeMethod("GetPlainText");
-            AssertResult("plain");
+            AssertResult("say \"hi\" C:\\x\n");
+            bridge.InvokeMethod("GetJsonText");
+            AssertResult("{\"text\" : \"say \\\"hi\\\" C:\\\\x\\u000a\"}");
         }
 
         [Fact]

@@ -139,8 +139,8 @@ namespace HNBridge
         }
         /// <summary>
         /// Puts the last result into the current object, for example after CastTo or a method that
-        /// returns an object. There is no try block here, so a null CurrentClsObj throws to the
-        /// caller.
+        /// returns an object. CurrentClsObj is never null here: after TakeDown it is a new empty
+        /// object.
         /// </summary>
         public void ToInstance()
         {
@@ -174,8 +174,11 @@ namespace HNBridge
                         HNBStack.CurrentClsObj.Class = HNBStack.CurrentClsObj.Assembly.GetType(p2);
                     }
                 }
-                HNBStack.LastStatus = "hdn://SUCCESS";
-                return;
+                if (HNBStack.CurrentClsObj.Class != null)
+                {
+                    HNBStack.LastStatus = "hdn://SUCCESS";
+                    return;
+                }
             }
             catch (Exception ex)
             {
@@ -330,7 +333,7 @@ namespace HNBridge
                     HNBStack.LastStatus = "hdn://FAILED";
                     return;
                 }
-                if (p2 >= field.Length)
+                if (p2 < 0 || p2 >= field.Length)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     HNBStack.Exception = new IndexOutOfRangeException($"{p2}");
@@ -634,7 +637,7 @@ namespace HNBridge
                     HNBStack.LastStatus = "hdn://FAILED";
                     return;
                 }
-                if (p2 >= field.Length)
+                if (p2 < 0 || p2 >= field.Length)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     HNBStack.Exception = new IndexOutOfRangeException($"{p2}");

@@ -145,9 +145,25 @@ namespace Sample
         public SampleEx(string text)
         {
             this.text = text;
-            // The text is inserted without escaping, so a quote or backslash in it yields invalid
+            // Quotes, backslashes and control characters are escaped so that json stays valid
             // JSON; a null text gives an empty string value.
-            this.json = "{\"text\" : \"" + text + "\"}";
+            var escaped = new System.Text.StringBuilder();
+            foreach (char c in text ?? "")
+            {
+                if (c == '"' || c == '\\')
+                {
+                    escaped.Append('\\').Append(c);
+                }
+                else if (c < ' ')
+                {
+                    escaped.AppendFormat("\\u{0:x4}", (int)c);
+                }
+                else
+                {
+                    escaped.Append(c);
+                }
+            }
+            this.json = "{\"text\" : \"" + escaped + "\"}";
         }
     }
 
