@@ -195,8 +195,7 @@ namespace Sample
 
         public static double GetPI()
         {
-            // Matches Math.PI to double precision.
-            return 3.141592653589793D;
+            return Math.PI;
         }
     }
 
