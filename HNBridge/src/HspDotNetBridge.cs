@@ -327,13 +327,13 @@ namespace HNBridge
                     HNBStack.LastStatus = "hdn://NULL";
                     return;
                 }
-                var field = HNBStack.CurrentClsObj.Class.GetField(p1).GetValue(HNBStack.CurrentClsObj.Instance) as Array;
-                if (field == null)
+                var array = HNBStack.CurrentClsObj.Class.GetField(p1).GetValue(HNBStack.CurrentClsObj.Instance) as Array;
+                if (array == null)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     return;
                 }
-                if (p2 < 0 || p2 >= field.Length)
+                if (p2 < 0 || p2 >= array.Length)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     HNBStack.Exception = new IndexOutOfRangeException($"{p2}");
@@ -342,7 +342,7 @@ namespace HNBridge
                 Int32 count = 0;
                 // Enumerating rather than indexing means a multi-dimensional array is read in
                 // row-major order as if it were flat.
-                foreach (var f in field)
+                foreach (var f in array)
                 {
                     if (count++ == p2)
                     {
@@ -631,20 +631,20 @@ namespace HNBridge
                     HNBStack.LastStatus = "hdn://NULL";
                     return;
                 }
-                var field = HNBStack.CurrentClsObj.Class.GetProperty(p1).GetValue(HNBStack.CurrentClsObj.Instance) as Array;
-                if (field == null)
+                var array = HNBStack.CurrentClsObj.Class.GetProperty(p1).GetValue(HNBStack.CurrentClsObj.Instance) as Array;
+                if (array == null)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     return;
                 }
-                if (p2 < 0 || p2 >= field.Length)
+                if (p2 < 0 || p2 >= array.Length)
                 {
                     HNBStack.LastStatus = "hdn://FAILED";
                     HNBStack.Exception = new IndexOutOfRangeException($"{p2}");
                     return;
                 }
                 Int32 count = 0;
-                foreach (var f in field)
+                foreach (var f in array)
                 {
                     if (count++ == p2)
                     {
@@ -714,7 +714,7 @@ namespace HNBridge
             HNBStack.LastStatus = "hdn://FAILED";
             return;
         }
-        public void DelLProperty(string p1, Int32 p3)
+        public void DelLProperty(string p1, Int32 p2)
         {
             try
             {
@@ -725,7 +725,7 @@ namespace HNBridge
                 }
                 var prop = HNBStack.CurrentClsObj.Class.GetProperty(p1);
                 var list = prop.GetValue(HNBStack.CurrentClsObj.Instance) as System.Collections.IList;
-                list.RemoveAt(p3);
+                list.RemoveAt(p2);
                 prop.SetValue(HNBStack.CurrentClsObj.Instance, list);
                 HNBStack.LastStatus = "hdn://SUCCESS";
                 return;
@@ -833,7 +833,7 @@ namespace HNBridge
         {
             try
             {
-                HNBStack.CurrentClsObj.Assembly = Assembly.LoadFrom((p1));
+                HNBStack.CurrentClsObj.Assembly = Assembly.LoadFrom(p1);
                 HNBStack.LastStatus = "hdn://SUCCESS";
                 return;
             }
@@ -883,15 +883,15 @@ namespace HNBridge
                 }
                 else
                 {
-                    var prms = new List<Type>();
+                    var types = new List<Type>();
                     var v_prms = new List<object>();
                     foreach (var pr in p2)
                     {
                         var d_prm = GetPrimitivePrms(pr);
-                        prms.Add(d_prm.Item1);
+                        types.Add(d_prm.Item1);
                         SetPrimitivePrms(d_prm, v_prms);
                     }
-                    var info = HNBStack.CurrentClsObj.Class.GetMethod(p1, prms.ToArray());
+                    var info = HNBStack.CurrentClsObj.Class.GetMethod(p1, types.ToArray());
                     var res = info.Invoke(HNBStack.CurrentClsObj.Instance, v_prms.ToArray());
                     if (res != null)
                     {
